@@ -554,8 +554,16 @@ namespace QueueCallerClient
             new JProperty("windowArea", windowArea),
             new JProperty("clientType", "PingjiaPad")
                 ).ToString();
-            // This send runs on the timer thread, not the UI thread.
-            ws.Send(msg);
+            // This send runs on the timer thread, not the UI thread; a failed send is swallowed
+            // like a failed reconnect, so a later tick can reconnect.
+            try
+            {
+                ws.Send(msg);
+            }
+            catch (Exception)
+            {
+
+            }
         }
         /// <summary>
         /// Absolute difference in milliseconds; because of Duration() the order of the two
@@ -597,7 +605,7 @@ namespace QueueCallerClient
                 // Above 200 lines the oldest line is dropped, e.g. 201 lines become 200 after
                 // Skip(1) and Take(200).
                 if (richTextBox1.Lines.Length > 200)
-                    richTextBox1.Lines = richTextBox1.Lines.Skip(1).Take(counts).ToArray();
+                    richTextBox1.Lines = richTextBox1.Lines.Skip(1).Take(200).ToArray();
             }
             // Putting the caret at the end and scrolling keeps the newest entry in view.
             richTextBox1.Select(richTextBox1.TextLength, 0);

@@ -29,9 +29,11 @@ namespace QueueCallerClient
                     section.Section = line.Substring(1, line.Length - 2).Trim();
                     _sections.Add(section);
                 }
-                else if (section != null && index > 0 && !section.ContainKey(line.Substring(0, index).Trim()))
+                else if (section != null && index > 0)
                 {
-                    section.Add(line.Substring(0, index).Trim(), line.Substring(index + 1).Trim(), comment);
+                    string key = line.Substring(0, index).Trim();
+                    if (!section.ContainKey(key))
+                        section.Add(key, line.Substring(index + 1).Trim(), comment);
                     comment = "";
                 }
             }

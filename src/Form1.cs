@@ -8,6 +8,7 @@
  * received message and checked by heartBeat to choose between sending and reconnecting.
  */
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -38,7 +39,7 @@ namespace QueueCallerClient
         /// Log hand-off between threads: writeInfo enqueues from socket, timer and task threads,
         /// and timer1_Tick_1 dequeues on the UI thread.
         /// </summary>
-        public static Queue<string> infoList = new Queue<string>();
+        public static ConcurrentQueue<string> infoList = new ConcurrentQueue<string>();
 
         /// <summary>
         /// Sent in every heartbeat so the server can tell which area this client serves.
@@ -118,9 +119,6 @@ namespace QueueCallerClient
                 heartTimer.Change(1, heartInterval * 1000);
             };
 
-            // The OnOpen handler is attached before this call so it sees the opening.
-            ws.Connect();
-            
             ws.OnMessage += (obj, evt) =>
             {
                 // Any message counts as proof of life, including the server's heartbeat replies.
@@ -154,6 +152,10 @@ namespace QueueCallerClient
              
                 writeInfo("网络连接故障....");
             };
+
+            // Every handler is attached before this call, so none misses the opening or the first
+            // messages.
+            ws.Connect();
         }
         /// <summary>
         /// Dispatches on the "message" field: "call" is spoken, "read-id-card-request" may start a
@@ -180,6 +182,7 @@ namespace QueueCallerClient
                         // Speak is synchronous, so this handler does not return until the whole
                         // sentence has been spoken.
                         synth.Speak(txt);
+                        synth.Dispose();
                     }
                     catch (Exception err) {
 
@@ -212,11 +215,11 @@ namespace QueueCallerClient
         /// </summary>
         private void readIdCardTask(string random)
         {
-            // Cancels the previous read and waits 10 ms before the new token source replaces the
-            // old one.
+            // Cancels the previous read and waits until it has ended and closed the port before
+            // the new token source replaces the old one.
             if (tasks.Count > 0) {
                 tokenSource.Cancel();
-                Thread.Sleep(10);
+                Task.WaitAny(tasks.ToArray());
                 tasks.Clear();
             }
 
@@ -326,9 +329,9 @@ namespace QueueCallerClient
             },token));
         }
         /// <summary>
-        /// Same cancel-and-replace scheme as readIdCardTask, without the 10 ms pause. The task
-        /// sends a read-id-card-response with a fixed IDCardNo of zeros and empty fields every 5000
-        /// ms.
+        /// Same cancel-and-replace scheme as readIdCardTask, without the wait for the old read.
+        /// The task sends a read-id-card-response with a fixed IDCardNo of zeros and empty fields
+        /// every 5000 ms.
         /// </summary>
         private void readIdCardTask2(string random)
         {
@@ -600,8 +603,8 @@ namespace QueueCallerClient
         {
             // Line count taken once, before anything is appended in this tick.
             int counts = richTextBox1.Lines.Length;
-            while (infoList.Count > 0) {
-                richTextBox1.AppendText(infoList.Dequeue());
+            while (infoList.TryDequeue(out string line)) {
+                richTextBox1.AppendText(line);
                 // Above 200 lines the oldest line is dropped, e.g. 201 lines become 200 after
                 // Skip(1) and Take(200).
                 if (richTextBox1.Lines.Length > 200)

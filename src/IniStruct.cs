@@ -1,6 +1,6 @@
 /*
  * Holds one ini section as key/value pairs kept in a SortedList, with comments in a separate list
- * kept in insertion order. Lookups by key or position return an empty string instead of throwing,
+ * kept in sorted key order. Lookups by key or position return an empty string instead of throwing,
  * and setters only change entries that Add already created.
  */
 using System.Collections;
@@ -44,7 +44,7 @@ namespace QueueCallerClient
             set
             {
                 if (_keyValuePairs.Count > index)
-                    _keyValuePairs.Values[index] = value;
+                    _keyValuePairs[_keyValuePairs.Keys[index]] = value;
             }
         }
 
@@ -68,10 +68,10 @@ namespace QueueCallerClient
         /// <param name="value"></param>
         public void Add(string key, string value, string commont)
         {
-            // A duplicate key makes SortedList.Add throw before the comment is appended, so the
+            // A duplicate key makes SortedList.Add throw before the comment is inserted, so the
             // two lists keep the same length.
             _keyValuePairs.Add(key, value);
-            _commentList.Add(commont);
+            _commentList.Insert(_keyValuePairs.IndexOfKey(key), commont);
         }
 
         /// <summary>

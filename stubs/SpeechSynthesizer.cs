@@ -14,5 +14,9 @@ namespace System.Speech.Synthesis
         {
             Console.WriteLine("speak (rate " + Rate + "): " + textToSpeak);
         }
+
+        public void Dispose()
+        {
+        }
     }
 }

@@ -1,10 +1,12 @@
 /*
  * Stand-in for the ID card reader's SDK, which drives a device over a Windows DLL that this
  * machine lacks. Its one reader sits on USB port 1001. A card lies on the reader while a file
- * idcard.txt is in the current folder, one Field=value line for each IDCardData field. Every
+ * idcard.txt is in the current folder, one Field=value line for each IDCardData field. Like the
+ * device, the port opens only while it is closed, and each search for a card takes 200 ms. Every
  * method returns 0 for success, like the SDK.
  */
 using System.IO;
+using System.Threading;
 
 namespace SynjonesReader
 {
@@ -21,6 +23,7 @@ namespace SynjonesReader
     {
         private const int ReaderPort = 1001;
         private const string CardFile = "idcard.txt";
+        private static bool portOpen;
 
         public static int Syn_SetPhotoPath(int option, ref byte[] path) { return 0; }
         public static int Syn_SetPhotoName(int type) { return 0; }
@@ -29,11 +32,18 @@ namespace SynjonesReader
         public static int Syn_SetBornType(int type) { return 0; }
         public static int Syn_SetUserLifeBType(int type) { return 0; }
         public static int Syn_SetUserLifeEType(int type, int option) { return 0; }
-        public static int Syn_ClosePort(int port) { return 0; }
+
+        public static int Syn_ClosePort(int port)
+        {
+            portOpen = false;
+            return 0;
+        }
 
         public static int Syn_OpenPort(int port)
         {
-            return port == ReaderPort ? 0 : 1;
+            if (port != ReaderPort || portOpen) return 1;
+            portOpen = true;
+            return 0;
         }
 
         public static int Syn_FindReader()
@@ -51,6 +61,7 @@ namespace SynjonesReader
 
         public static int Syn_StartFindIDCard(int port, ref byte[] iin, int ifOpen)
         {
+            Thread.Sleep(200);
             return CardPresent(port) ? 0 : 1;
         }
 

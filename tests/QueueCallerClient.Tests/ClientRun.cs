@@ -4,6 +4,7 @@
  * speaks are both read from standard output.
  */
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -28,7 +29,7 @@ namespace QueueCallerClient.Tests
         public ClientRun()
         {
             Console.SetOut(output);
-            Form1.infoList.Clear();
+            Form1.infoList = new ConcurrentQueue<string>();
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
             Directory.SetCurrentDirectory(folder);

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using QueueCallerClient;
 using Xunit;
@@ -35,6 +37,17 @@ namespace QueueCallerClient.Tests
                 Assert.True(run.WaitFor(ClientRun.Heartbeat, 5));
                 Assert.True(Logged("成功连接到服务器"));
             }
+        }
+
+        [Fact]
+        public void IniSectionKeepsEachCommentWithItsKeyAndSetsByPosition()
+        {
+            IniStruct section = new IniStruct();
+            section.Add("wsServer", "ws://127.0.0.1:8080/", "server");
+            section.Add("macAddress", "00-00-00-00-00-01", "mac");
+            Assert.Equal("server", section.GetComment("wsServer"));
+            section[0] = "00-00-00-00-00-02";
+            Assert.Equal("00-00-00-00-00-02", section["macAddress"]);
         }
 
         [Fact]
@@ -75,6 +88,8 @@ namespace QueueCallerClient.Tests
             {
                 Assert.True(run.WaitFor(ClientRun.Heartbeat, 5));
                 run.Send("{\"message\":\"read-id-card-request\",\"macAddress\":\"" + ClientRun.Mac + "\",\"rand\":\"r0\"}");
+                // The second request comes while the first read is searching the reader.
+                Thread.Sleep(300);
                 run.Send("{\"message\":\"read-id-card-request\",\"macAddress\":\"" + ClientRun.Mac + "\",\"rand\":\"r1\"}");
                 Thread.Sleep(500);
                 File.WriteAllText("card.tmp", "IDCardNo=110101199001011234\nName=张三\nAddress=北京市东城区\nUserLifeBegin=20200101\nUserLifeEnd=20300101\n");
@@ -106,7 +121,12 @@ namespace QueueCallerClient.Tests
                 Assert.False(run.Form.Visible);
 
                 Assert.True(run.WaitFor(ClientRun.Heartbeat, 5));
-                Form1.infoList.Clear();
+                // Socket, timer and card threads log at the same time.
+                Form1.infoList = new ConcurrentQueue<string>();
+                Parallel.For(0, 20000, i => Call(run.Form, "writeInfo", "w"));
+                Assert.Equal(20000, Form1.infoList.Count(line => line.EndsWith(" w")));
+
+                Form1.infoList = new ConcurrentQueue<string>();
                 for (int i = 0; i < 200; i++)
                 {
                     Form1.infoList.Enqueue("\nline " + i);

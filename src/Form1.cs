@@ -143,8 +143,8 @@ namespace QueueCallerClient
                 // DateDiff returns milliseconds, so this compares milliseconds with 10 * 1000 * 3
                 // = 30000; after that much silence the error is not logged, as heartBeat is
                 // already reconnecting.
-                double minutes = DateDiff(lastHeartBeat, DateTime.Now);
-                if (minutes > (heartInterval*1000 * 3))
+                double milliseconds = DateDiff(lastHeartBeat, DateTime.Now);
+                if (milliseconds > (heartInterval*1000 * 3))
                 {
                    
                     return;
@@ -545,8 +545,8 @@ namespace QueueCallerClient
         /// </summary>
         public void heartBeat()
         {
-            double minutes = DateDiff(lastHeartBeat, DateTime.Now);
-            if (minutes > (heartInterval * 1000 * 3))
+            double milliseconds = DateDiff(lastHeartBeat, DateTime.Now);
+            if (milliseconds > (heartInterval * 1000 * 3))
             {
                 writeInfo("正尝试重连服务器....");
                 reconnect();

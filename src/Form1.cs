@@ -167,14 +167,14 @@ namespace QueueCallerClient
             switch (tag) {
                 case "call":
                     try {
-                        string serianNo = msg.GetValue("serialNo") == null ? "" : msg.GetValue("serialNo").ToString();
+                        string serialNo = msg.GetValue("serialNo") == null ? "" : msg.GetValue("serialNo").ToString();
                         string windowNum = msg.GetValue("windowNum") == null ? "" : msg.GetValue("windowNum").ToString();
                         // Hyphens are removed before speaking, e.g. "A-012" becomes "A012".
-                        serianNo = serianNo.Replace("-", "");
-                        string txt = "请" + serianNo + "号，到" + windowNum + "号窗口办理业务";
+                        serialNo = serialNo.Replace("-", "");
+                        string txt = "请" + serialNo + "号，到" + windowNum + "号窗口办理业务";
                         // The sentence is built first, but nothing is spoken unless both the
                         // number and the counter are present.
-                        if (String.IsNullOrEmpty(serianNo) || String.IsNullOrEmpty(windowNum)) return;
+                        if (String.IsNullOrEmpty(serialNo) || String.IsNullOrEmpty(windowNum)) return;
                         SpeechSynthesizer synth = new SpeechSynthesizer();
                         // A rate of -3 on the synthesizer's -10 to 10 scale speaks slower than the
                         // default of 0.

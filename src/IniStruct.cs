@@ -66,12 +66,12 @@ namespace QueueCallerClient
         /// </summary>
         /// <param name="key"></param>
         /// <param name="value"></param>
-        public void Add(string key, string value, string commont)
+        public void Add(string key, string value, string comment)
         {
             // A duplicate key makes SortedList.Add throw before the comment is inserted, so the
             // two lists keep the same length.
             _keyValuePairs.Add(key, value);
-            _commentList.Insert(_keyValuePairs.IndexOfKey(key), commont);
+            _commentList.Insert(_keyValuePairs.IndexOfKey(key), comment);
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace QueueCallerClient
                 idData.IDCardNo = "";
                 byte[] fileName = new byte[255];
                 SynjonesReader.ReadCardAPI.Syn_SetPhotoPath(1, ref fileName);
-                setupDataFormate(1);
+                setupDataFormat(1);
                 // A return of 0 means the port opened; on any other value the task ends without
                 // sending anything.
                 iDevice = SynjonesReader.ReadCardAPI.Syn_OpenPort(iPort);
@@ -619,7 +619,7 @@ namespace QueueCallerClient
         /// Applies the same translateType to every field format setting; both card-read paths call
         /// this with 1 before opening the port.
         /// </summary>
-        private static void setupDataFormate(int translateType)
+        private static void setupDataFormat(int translateType)
         {
             SynjonesReader.ReadCardAPI.Syn_SetPhotoName(3);
             SynjonesReader.ReadCardAPI.Syn_SetNationType(translateType);
@@ -677,7 +677,7 @@ namespace QueueCallerClient
             idData.IDCardNo = "";
             byte[] fileName = new byte[255];
             SynjonesReader.ReadCardAPI.Syn_SetPhotoPath(1, ref fileName);
-            setupDataFormate(1);
+            setupDataFormat(1);
             iDevice = SynjonesReader.ReadCardAPI.Syn_OpenPort(iPort);
             if (iDevice == 0)
             {

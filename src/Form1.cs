@@ -245,9 +245,9 @@ namespace QueueCallerClient
                 iDevice = SynjonesReader.ReadCardAPI.Syn_OpenPort(iPort);
                 if (iDevice == 0)
                 {
-                    DateTime dateTime1 = System.DateTime.Now;
-                    int clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
-                    while (clac < 120000)
+                    DateTime startTime = DateTime.Now;
+                    int elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
+                    while (elapsed < 120000)
                     {
 
                         // Checked once per pass: the port is closed first, then
@@ -258,9 +258,9 @@ namespace QueueCallerClient
                             SynjonesReader.ReadCardAPI.Syn_ClosePort(iPort);
                             token.ThrowIfCancellationRequested();
                         }
-                        // clac is refreshed at the top of each pass, so the 120000 ms check uses
+                        // elapsed is refreshed at the top of each pass, so the 120000 ms check uses
                         // the time of the previous pass.
-                        clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
+                        elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
                         
                         iDevice = SynjonesReader.ReadCardAPI.Syn_StartFindIDCard(iPort, ref pucIIN, 0);
                         if (iDevice == 0)
@@ -280,8 +280,8 @@ namespace QueueCallerClient
                             // Both 0 and 1 from Syn_ReadMsg are taken as a successful read.
                             if ((iDevice == 0) || (iDevice == 1))
                             {
-                                clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
-                                string tmp = "读取身份证信息成功，" + idData.IDCardNo + " "+clac.ToString()+"ms";
+                                elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
+                                string tmp = "读取身份证信息成功，" + idData.IDCardNo + " "+elapsed.ToString()+"ms";
                                 // A reply goes out only when a card number was read; the buffer
                                 // reads and the break below happen either way.
                                 if (!String.IsNullOrEmpty(idData.IDCardNo))
@@ -348,11 +348,11 @@ namespace QueueCallerClient
 
             tasks.Add(Task.Factory.StartNew(() =>
             {
-                DateTime dateTime1 = System.DateTime.Now;
-                int clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
-                // clac is never updated inside the loop, so the only way out of it is
+                DateTime startTime = DateTime.Now;
+                int elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
+                // elapsed is never updated inside the loop, so the only way out of it is
                 // cancellation.
-                while (clac < 60000)
+                while (elapsed < 60000)
                 {
                     if (token.IsCancellationRequested)
                     {
@@ -634,9 +634,9 @@ namespace QueueCallerClient
         /// </summary>
         private int findCardReader()
         {
-            DateTime dateTime1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             int iPort = SynjonesReader.ReadCardAPI.Syn_FindReader();
-            double ptime = (DateTime.Now - dateTime1).TotalMilliseconds;
+            double ptime = (DateTime.Now - startTime).TotalMilliseconds;
             string txt;
             if (iPort == 0)
             {
@@ -682,14 +682,14 @@ namespace QueueCallerClient
             if (iDevice == 0)
             {
                 
-                DateTime dateTime1 = System.DateTime.Now;
-                int clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
+                DateTime startTime = DateTime.Now;
+                int elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
                 int printed = 0;
                 // Here the 10 ms pause comes before the found check, so a missing card does not
                 // make the loop poll back to back.
-                while (clac < 30000)
+                while (elapsed < 30000)
                 {
-                    clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
+                    elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
                     iDevice = SynjonesReader.ReadCardAPI.Syn_StartFindIDCard(iPort, ref pucIIN, 0);
 
                     Thread.Sleep(10);
@@ -709,8 +709,8 @@ namespace QueueCallerClient
                         if ((iDevice == 0) || (iDevice == 1))
                         {
                             
-                            clac = (int)(System.DateTime.Now - dateTime1).TotalMilliseconds;
-                            txt = "读取身份证信息成功，" + idData.IDCardNo + " " + clac.ToString() + "ms";
+                            elapsed = (int)(DateTime.Now - startTime).TotalMilliseconds;
+                            txt = "读取身份证信息成功，" + idData.IDCardNo + " " + elapsed.ToString() + "ms";
                     
                             // 清空缓冲
                             SynjonesReader.IDCardData idDat = new SynjonesReader.IDCardData(); 

@@ -84,10 +84,10 @@ namespace QueueCallerClient
             // The path is built from the process's current directory, so the ini file has to sit
             // in whatever directory the client is started from.
             string iniFile = System.IO.Directory.GetCurrentDirectory() + @"\callerClient.ini";
-            INIUtil Ini = new INIUtil(iniFile);
-            windowArea = Ini.ReadValue("windowArea", "大厅系统");
-            wsServer = Ini.ReadValue("wsServer", "大厅系统");
-            mac = Ini.ReadValue("macAddress", "大厅系统");
+            INIUtil ini = new INIUtil(iniFile);
+            windowArea = ini.ReadValue("windowArea", "大厅系统");
+            wsServer = ini.ReadValue("wsServer", "大厅系统");
+            mac = ini.ReadValue("macAddress", "大厅系统");
 
             // Runs before the form is shown, so the socket may already be open when the window
             // first appears.
@@ -127,12 +127,12 @@ namespace QueueCallerClient
                 {
                     // Messages that are not valid JSON throw here and are dropped by the catch
                     // below.
-                    JObject obj1 = JObject.Parse(evt.Data);
-                    string type = obj1.GetValue("type") == null ? "" : obj1.GetValue("type").ToString();
+                    JObject json = JObject.Parse(evt.Data);
+                    string type = json.GetValue("type") == null ? "" : json.GetValue("type").ToString();
                     // Heartbeat replies have already refreshed lastHeartBeat, so nothing else is
                     // done with them.
                     if (type.Equals("heartBeat")) return;
-                    messageDeal(obj1);
+                    messageDeal(json);
                 }
                 catch (Exception ex)
                 {
@@ -302,12 +302,12 @@ namespace QueueCallerClient
                                 }
 
                                 // 清空缓冲
-                                SynjonesReader.IDCardData idDat = new SynjonesReader.IDCardData();
+                                SynjonesReader.IDCardData discarded = new SynjonesReader.IDCardData();
                                 // Cancellation is also checked during these ten extra reads, again
                                 // closing the port before the task ends.
                                 for(int i = 0; i < 10; i++)
                                 {
-                                    SynjonesReader.ReadCardAPI.Syn_ReadMsg(iPort, 0, ref idDat);
+                                    SynjonesReader.ReadCardAPI.Syn_ReadMsg(iPort, 0, ref discarded);
                                     if (token.IsCancellationRequested)
                                     {
                                         SynjonesReader.ReadCardAPI.Syn_ClosePort(iPort);
@@ -713,10 +713,10 @@ namespace QueueCallerClient
                             txt = "读取身份证信息成功，" + idData.IDCardNo + " " + elapsed.ToString() + "ms";
                     
                             // 清空缓冲
-                            SynjonesReader.IDCardData idDat = new SynjonesReader.IDCardData(); 
+                            SynjonesReader.IDCardData discarded = new SynjonesReader.IDCardData(); 
                             for (int i = 0; i < 6; i++)
                             {
-                                SynjonesReader.ReadCardAPI.Syn_ReadMsg(iPort, 0, ref idDat);
+                                SynjonesReader.ReadCardAPI.Syn_ReadMsg(iPort, 0, ref discarded);
                             }
                             break;
                         }

@@ -333,7 +333,7 @@ namespace QueueCallerClient
         /// The task sends a read-id-card-response with a fixed IDCardNo of zeros and empty fields
         /// every 5000 ms.
         /// </summary>
-        private void readIdCardTask2(string random)
+        private void sendDummyIdCardTask(string random)
         {
             string idcardMsg;
             if (tasks.Count > 0)
